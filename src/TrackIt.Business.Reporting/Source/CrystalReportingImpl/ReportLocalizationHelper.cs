@@ -1,5 +1,6 @@
 using TrackIt.Core.Localization;
 using TrackIt.Utility.Common;
+using Logging = TrackIt.Utility.Common.Logging;
 
 namespace TrackIt.Business.Reporting.CrystalReportingImpl
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Diagnostics;
 using System.Collections.Generic;
 using System.IO;
 
@@ -12,6 +13,7 @@ using CrystalDecisions.Shared;
 using TrackIt.Core.BOM.Reporting;
 using TrackIt.Core.Configuration;
 using TrackIt.Framework.ErrorHandling;
+using Logging = TrackIt.Utility.Common.Logging;
 
 namespace TrackIt.Business.Reporting.CrystalReportingImpl
 {

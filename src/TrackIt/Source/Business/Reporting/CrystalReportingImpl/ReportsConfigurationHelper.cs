@@ -144,7 +144,7 @@ namespace TrackIt.Business.Reporting.CrystalReportingImpl
       customReportsSection.SetParameterAttributeValue(reportFileKey, ReportsConfigurationHelper.UsesColumnMapping, reportConfig.UsesColumnMapping.ToString());
 
       //Setting Attributes specific to SQLReports
-      if (reportConfig.ReportType == ReportType.SQLReport)
+      if (reportConfig.ReportType == ReportType.ResultSet)
       {
         customReportsSection.SetParameterAttributeValue(reportFileKey, ReportsConfigurationHelper.QueryStringAttribute, reportConfig.ReportTableQueries.GetQueriesAsBatch());
         customReportsSection.SetParameterAttributeValue(reportFileKey, ReportsConfigurationHelper.TableListAttribute, reportConfig.ReportTableQueries.GetTableNamesAsBatch());
