@@ -76,7 +76,7 @@ namespace TrackIt.Business.Reporting.CrystalReportingImpl
 
                 case ReportFilterField.FilterOperator.Like:
                 {
-                    strFilterString = string.Format("({0} like *{1}*)", columnName, realValue);
+                    strFilterString = string.Format("({0} like '*{1}*')", columnName, (filter.Value ?? string.Empty).Replace("'", "''"));
                 }
                 break;
 
@@ -101,7 +101,7 @@ namespace TrackIt.Business.Reporting.CrystalReportingImpl
 
                 case ReportFilterField.FilterOperator.NotLike:
                 {
-                    strFilterString = string.Format("(not ({0} like *{1}*))", columnName, realValue);
+                    strFilterString = string.Format("(not ({0} like '*{1}*'))", columnName, (filter.Value ?? string.Empty).Replace("'", "''"));
                 }
                 break;
             }
