@@ -18,10 +18,8 @@ namespace TrackIt.Core.Configuration
     {
         public ConfigurationData(ConfigurationSection section)
         {
-            Section = section;
         }
 
-        public ConfigurationSection Section { get; private set; }
         public byte[] Content { get; set; }
     }
 

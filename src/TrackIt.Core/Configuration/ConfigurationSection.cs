@@ -16,12 +16,10 @@ namespace TrackIt.Core.Configuration
         {
             Name = name;
             Path = path;
-            Parent = parent;
         }
 
         public string Name { get; private set; }
         public string Path { get; private set; }
-        public ConfigurationSection Parent { get; private set; }
         public ConfigurationData ConfigurationData { get; set; }
 
         public Dictionary<string, ConfigurationSection> GetSubsections()
