@@ -29,6 +29,7 @@ namespace TrackIt.Business.Reporting.CrystalReportingImpl
         // the CreationStrategy instance is initialized by the first thread reaching the code protected by
         // the "lock (ObjectLock)" - the first one initializes CreationStrategy 
         private static IInstanceCreationStrategy CreationStrategy;
+        private static InstanceCreationStrategyType CreationStrategyType;
         // this flag is used to ensure that CreationStrategy is initialized
 
         private static bool IsCreationStrategyInitialized;        
@@ -637,7 +638,6 @@ namespace TrackIt.Business.Reporting.CrystalReportingImpl
         private CrystalReportingImpl GetImplementationInstance()
         {
             CrystalReportingImpl CrystalReportingInst = null;
-            InstanceCreationStrategyType creationStrategyType = default(InstanceCreationStrategyType);
 
             if (!IsCreationStrategyInitialized)
             {
@@ -647,12 +647,12 @@ namespace TrackIt.Business.Reporting.CrystalReportingImpl
                     {
                         ImplementationClassName = ConfigurationManager.DeploymentSpec.ImplementationClass;
 
-                        creationStrategyType = ConfigurationManager.DeploymentSpec.InstanceCreationStrategy;
+                        CreationStrategyType = ConfigurationManager.DeploymentSpec.InstanceCreationStrategy;
 
                         ConfigurationSection crmComponentFraemworkConfigSection = RampComponentConfiguration.GetComponentFrameworkConfigurationSection();
 
                         string strategyClassTypeName = crmComponentFraemworkConfigSection
-                                                        .GetParameter(Enum.GetName(typeof(InstanceCreationStrategyType), creationStrategyType) + "InstanceCreationStrategy")
+                                                        .GetParameter(Enum.GetName(typeof(InstanceCreationStrategyType), CreationStrategyType) + "InstanceCreationStrategy")
                                                         .GetAttribute("Class").Value;
 
                         System.Type cStrategyClass = System.Type.GetType(strategyClassTypeName);
@@ -687,7 +687,7 @@ namespace TrackIt.Business.Reporting.CrystalReportingImpl
                     CrystalReportingInst.OnInit(_credentials);
                 }
             }
-            CrystalReportingInst.CreationStrategyType = creationStrategyType;
+            CrystalReportingInst.CreationStrategyType = CreationStrategyType;
             return CrystalReportingInst;
         }
 
