@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using CrystalDecisions.CrystalReports.Engine;
+using CrystalDecisions.Shared;
 using TrackIt.Business.Reporting;
 using TrackIt.Business.Reporting.CrystalReportingImpl;
 using TrackIt.Core.Credential;
@@ -66,6 +67,9 @@ namespace TrackIt.Tests
                 settings.Reporting.CreateReport(registry, "AssetList.rpt", filters, false).Dispose();
                 Assert.Equal("({Asset.ReportCredentialKey} = '" + settings.Credentials.Token + "') AND ( ( ({Asset.Name} = 'PC') OR ({Asset.AssetId} > 3) ) )",
                     ((ReportDocument)registry["AssetList.rpt"].ReportDocument).RecordSelectionFormula);
+                settings.Reporting.InitializeReportDocument(registry["AssetList.rpt"], "other-token");
+                Assert.Equal("({Asset.ReportCredentialKey} = 'other-token') AND ( ( ({Asset.Name} = 'PC') OR ({Asset.AssetId} > 3) ) )",
+                    ((ReportDocument)registry["AssetList.rpt"].ReportDocument).RecordSelectionFormula);
 
                 settings.Reporting.AddReport("AssetList_custom.rpt", ReportSource.User,
                     TestSettings.Report("<area name=\"Header\"><section name=\"Title\"><text>Custom assets</text></section></area>"));
@@ -90,7 +94,13 @@ namespace TrackIt.Tests
                 string pdf = TestSettings.Pdf(settings.Reporting.CreateReport(registry, "Mine.rpt", null, false));
                 Assert.Contains("(Parameter @CredentialKey \\(Key\\) = " + settings.Credentials.Token + ")", pdf);
                 Assert.Contains("user trackit)", pdf);
-                Assert.Equal("", ((ReportDocument)registry["Mine.rpt"].ReportDocument).RecordSelectionFormula);
+                ReportDocument document = (ReportDocument)registry["Mine.rpt"].ReportDocument;
+                Assert.Equal("", document.RecordSelectionFormula);
+
+                string refreshed = null;
+                document.RefreshReport += (sender, e) => refreshed = TestSettings.Pdf(document.ExportToStream(ExportFormatType.PortableDocFormat));
+                settings.Reporting.InitializeReportDocument(registry["Mine.rpt"], "other-token");
+                Assert.Contains("(Parameter @CredentialKey \\(Key\\) = other-token)", refreshed);
             }
         }
 

@@ -578,8 +578,8 @@ namespace TrackIt.Business.Reporting.CrystalReportingImpl
             else
             {
                 AddSecurityFilter(_reportDocument, sessionToken);
-                RefreshReport();
                 SessionToken = sessionToken;
+                RefreshReport();
             }
         }
 
@@ -1347,6 +1347,7 @@ namespace TrackIt.Business.Reporting.CrystalReportingImpl
         /// <summary>
         /// Adds the security filter to the given report document.
         /// The filter is also applied to all subreports of the document.
+        /// A filter for the previous session token is replaced by the one for the given token.
         /// </summary>
         /// <param name="reportDocument">The report document.</param>
         /// <param name="sessionToken">The session token.</param>
@@ -1359,6 +1360,7 @@ namespace TrackIt.Business.Reporting.CrystalReportingImpl
 
             string securityCriteria = "";
             List<string> filters = new List<string>();
+            List<string> previousFilters = new List<string>();
 
             foreach (Table table in reportDocument.Database.Tables)
             {
@@ -1367,17 +1369,20 @@ namespace TrackIt.Business.Reporting.CrystalReportingImpl
                 if (field != null)
                 {
                     string critValue = string.Format("'{0}'", (sessionToken ?? string.Empty).Replace("'", "''"));
+                    string previousCritValue = string.Format("'{0}'", (SessionToken ?? string.Empty).Replace("'", "''"));
                     string tableName = (field as DatabaseFieldDefinition).FormulaName;
                     string crit = string.Format("({0} = {1})", tableName, critValue);
 
                     if (!string.IsNullOrEmpty(crit))
                     {
                         filters.Add(crit);
+                        previousFilters.Add(string.Format("({0} = {1})", tableName, previousCritValue));
                     }
                 }
             }
 
             securityCriteria = string.Join(" AND ", filters.ToArray());
+            string previousSecurityCriteria = string.Join(" AND ", previousFilters.ToArray());
 
             if (!string.IsNullOrEmpty(securityCriteria))
             {
@@ -1385,7 +1390,12 @@ namespace TrackIt.Business.Reporting.CrystalReportingImpl
                 {
                     string updateRecordSelectionFormula = securityCriteria;
 
-                    if (!string.IsNullOrEmpty(reportDocument.DataDefinition.RecordSelectionFormula))
+                    if (reportDocument.DataDefinition.RecordSelectionFormula.Contains(previousSecurityCriteria))
+                    {
+                        updateRecordSelectionFormula = reportDocument.DataDefinition.RecordSelectionFormula
+                            .Replace(previousSecurityCriteria, securityCriteria);
+                    }
+                    else if (!string.IsNullOrEmpty(reportDocument.DataDefinition.RecordSelectionFormula))
                     {
                         updateRecordSelectionFormula += string.Format(" AND ({0})",
                             reportDocument.DataDefinition.RecordSelectionFormula);
