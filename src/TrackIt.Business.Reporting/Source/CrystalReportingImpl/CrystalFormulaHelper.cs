@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using TrackIt.Framework.ErrorHandling;
 
 namespace TrackIt.Business.Reporting.CrystalReportingImpl
 {
@@ -126,7 +125,7 @@ namespace TrackIt.Business.Reporting.CrystalReportingImpl
                     }
                     break;
                     default:
-                          throw new ReportingException((ErrorCode)ReportingErrorCode.InvalidJoinOperator);
+                          throw new ReportingException(ReportingErrorCode.InvalidJoinOperator);
             }
 
             return strOperator;

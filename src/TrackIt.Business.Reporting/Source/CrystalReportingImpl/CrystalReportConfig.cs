@@ -792,9 +792,9 @@ namespace TrackIt.Business.Reporting.CrystalReportingImpl
         /// </returns>
         private static bool IsStringInBraces(string str)
         {
-            bool beginsWithBrace = str.IndexOf('{', 0, 1) == 0 ? true : false;
+            bool beginsWithBrace = str.IndexOf('{', 0, 1) == 0;
             bool endsWithBrace =
-                str.LastIndexOf('}', str.Length - 1, 1) == str.Length - 1 ? true : false;
+                str.LastIndexOf('}', str.Length - 1, 1) == str.Length - 1;
             if (beginsWithBrace && endsWithBrace) return true;
             return false;
         }
@@ -808,9 +808,9 @@ namespace TrackIt.Business.Reporting.CrystalReportingImpl
         /// </returns>
         private static bool IsStringInBrackets(string str)
         {
-            bool beginsWithBrace = str.IndexOf('[', 0, 1) == 0 ? true : false;
+            bool beginsWithBrace = str.IndexOf('[', 0, 1) == 0;
             bool endsWithBrace =
-                str.LastIndexOf(']', str.Length - 1, 1) == str.Length - 1 ? true : false;
+                str.LastIndexOf(']', str.Length - 1, 1) == str.Length - 1;
             if (beginsWithBrace && endsWithBrace) return true;
             return false;
         }

@@ -308,7 +308,7 @@ namespace TrackIt.Business.Reporting.CrystalReportingImpl
 				{
 					crystalReportConfig.CreateReportDocument();
 				}
-				return (((ReportDocument)crystalReportConfig.ReportDocument).ParameterFields).Count;
+				return ((ReportDocument)crystalReportConfig.ReportDocument).ParameterFields.Count;
 			}
 			finally
 			{
@@ -391,7 +391,7 @@ namespace TrackIt.Business.Reporting.CrystalReportingImpl
 
 		#region Properties
 
-		public new InstanceCreationStrategyType CreationStrategyType
+		public InstanceCreationStrategyType CreationStrategyType
 		{
 			get
 			{
@@ -604,7 +604,7 @@ namespace TrackIt.Business.Reporting.CrystalReportingImpl
 		{
 			try
 			{
-				return ((ReportScheduleDAO)ReportScheduleDAO.Instance()).Retrieve(session, id);
+				return ReportScheduleDAO.Instance().Retrieve(session, id);
 			}
 			catch (BaseException)
 			{
@@ -620,7 +620,7 @@ namespace TrackIt.Business.Reporting.CrystalReportingImpl
 		{
 			try
 			{
-				((ReportScheduleDAO)ReportScheduleDAO.Instance()).Delete(session, o);
+				ReportScheduleDAO.Instance().Delete(session, o);
 			}
 			catch (BaseException)
 			{
@@ -637,7 +637,7 @@ namespace TrackIt.Business.Reporting.CrystalReportingImpl
 		{
 			try
 			{
-				((ReportScheduleDAO)ReportScheduleDAO.Instance()).Persist(session, o);
+				ReportScheduleDAO.Instance().Persist(session, o);
 			}
 			catch (BaseException)
 			{
@@ -653,7 +653,7 @@ namespace TrackIt.Business.Reporting.CrystalReportingImpl
 		{
 			try
 			{
-				return ((ReportScheduleDAO)ReportScheduleDAO.Instance()).GetAllEnabledSchedules(session);
+				return ReportScheduleDAO.Instance().GetAllEnabledSchedules(session);
 			}
 			catch (BaseException)
 			{

@@ -786,8 +786,7 @@ namespace TrackIt.Business.Reporting.CrystalReportingImpl
                         _interceptorClassInitialized = true;
                         try
                         {
-                            string interceptorClassName = null;
-                            interceptorClassName = Reporting.ConfigurationManager.DeploymentSpec.InterceptorClass;
+                            string interceptorClassName = Reporting.ConfigurationManager.DeploymentSpec.InterceptorClass;
 
                             if (ValueUtility.IsNotEmptyOrNullString(interceptorClassName))
                             {
