@@ -71,7 +71,7 @@ namespace TrackIt.Business.Reporting.CrystalReportingImpl
         private bool _usesRowLevelSecurity;
         private bool _supportsGridFilter;
         private bool _usesColumnMapping;
-        private bool _hasCredentialParamater = false;
+        private bool _hasCredentialParameter = false;
         private bool _isDirty = false;
         private object _reportLock = new object();
         private string _tempFilePath;
@@ -862,7 +862,7 @@ namespace TrackIt.Business.Reporting.CrystalReportingImpl
         private void SetUpDBConnection(string sessionToken)
         {
             SessionToken = sessionToken;
-            _connectionInfo = GetDBConnectionInfo(_hasCredentialParamater);
+            _connectionInfo = GetDBConnectionInfo(_hasCredentialParameter);
 
             try
             {
@@ -1307,7 +1307,7 @@ namespace TrackIt.Business.Reporting.CrystalReportingImpl
         /// <exception cref="ReportingException"/>
         private void SetSessionTokenParameter(ReportDocument reportDocument, string sessionToken)
         {
-            _hasCredentialParamater = false;
+            _hasCredentialParameter = false;
             foreach (ParameterField param in reportDocument.ParameterFields)
             {
 
@@ -1316,7 +1316,7 @@ namespace TrackIt.Business.Reporting.CrystalReportingImpl
                     try
                     {
                         reportDocument.SetParameterValue(CredentialsKeyParameterName, sessionToken);
-                        _hasCredentialParamater = true;
+                        _hasCredentialParameter = true;
                         break;
                     }
                     catch (CrystalDecisions.CrystalReports.Engine.EngineException e)
@@ -1331,7 +1331,7 @@ namespace TrackIt.Business.Reporting.CrystalReportingImpl
                     try
                     {
                         reportDocument.SetParameterValue(CredentialsKeyParameterNameAlt, sessionToken);
-                        _hasCredentialParamater = true;
+                        _hasCredentialParameter = true;
                         break;
                     }
                     catch (CrystalDecisions.CrystalReports.Engine.EngineException e)

@@ -649,9 +649,9 @@ namespace TrackIt.Business.Reporting.CrystalReportingImpl
 
                         CreationStrategyType = ConfigurationManager.DeploymentSpec.InstanceCreationStrategy;
 
-                        ConfigurationSection crmComponentFraemworkConfigSection = RampComponentConfiguration.GetComponentFrameworkConfigurationSection();
+                        ConfigurationSection componentFrameworkConfigSection = RampComponentConfiguration.GetComponentFrameworkConfigurationSection();
 
-                        string strategyClassTypeName = crmComponentFraemworkConfigSection
+                        string strategyClassTypeName = componentFrameworkConfigSection
                                                         .GetParameter(Enum.GetName(typeof(InstanceCreationStrategyType), CreationStrategyType) + "InstanceCreationStrategy")
                                                         .GetAttribute("Class").Value;
 
