@@ -1337,7 +1337,7 @@ namespace TrackIt.Business.Reporting.CrystalReportingImpl
                     catch (CrystalDecisions.CrystalReports.Engine.EngineException e)
                     {
                         throw new ReportingException(e, ReportingErrorCode.UnableToApplyParameter,
-                            CredentialsKeyParameterName);
+                            CredentialsKeyParameterNameAlt);
                     }
                 }
             }

@@ -772,7 +772,7 @@ namespace TrackIt.Business.Reporting.CrystalReportingImpl
     {
         private static object _interceptorCreationLock = new object();
         private static System.Type _interceptorClassReflectedType;
-        private static bool _interceptorClassInitialized;
+        private static volatile bool _interceptorClassInitialized;
 
         public static ReportingInterceptor GetInterceptorInstance()
         {
@@ -783,7 +783,6 @@ namespace TrackIt.Business.Reporting.CrystalReportingImpl
                 {
                     if (!_interceptorClassInitialized)
                     {
-                        _interceptorClassInitialized = true;
                         try
                         {
                             string interceptorClassName = Reporting.ConfigurationManager.DeploymentSpec.InterceptorClass;
@@ -798,6 +797,8 @@ namespace TrackIt.Business.Reporting.CrystalReportingImpl
                                                                   "Service Interceptor type: " + interceptorClassName);
                                 }
                             }
+
+                            _interceptorClassInitialized = true;
                         }
                         catch (BaseException)
                         {
