@@ -8,7 +8,11 @@ cd "$(dirname "$0")"
 if ! command -v pg_ctlcluster >/dev/null; then
     apt-get update && apt-get install -y postgresql
 fi
-pg_ctlcluster 15 main start >/dev/null 2>&1 || pg_ctlcluster 15 main status >/dev/null
+if ! pg_isready -q -h localhost; then
+    # A server that was killed leaves its socket lock behind, and a new one refuses to start on it.
+    rm -f /var/run/postgresql/.s.PGSQL.5432.lock
+    pg_ctlcluster 15 main start
+fi
 
 as_postgres() { runuser -u postgres -- psql -v ON_ERROR_STOP=1 -q "$@"; }
 
